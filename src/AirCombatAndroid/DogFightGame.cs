@@ -165,13 +165,13 @@ namespace AirCombat3D
             Content.RootDirectory = "Content";
             graphics.IsFullScreen = true;
             //THIS IS THE BASE VM TARGET RES.
-            graphics.PreferredBackBufferWidth = 800;                                    
-            graphics.PreferredBackBufferHeight = 480;
+            graphics.PreferredBackBufferWidth = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;                                    
+            graphics.PreferredBackBufferHeight = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
             //ALWAYS RUN LANDSCAPE AND RESIZE SCREEN TO FIT THE ANDROID DEVICE
             graphics.SupportedOrientations = DisplayOrientation.LandscapeRight;   
             //This gets the actual bounds of the window - which will be android dependent
-            DisplayWidth = Window.ClientBounds.Width;
-            DisplayHeight = Window.ClientBounds.Height;
+            DisplayWidth = graphics.PreferredBackBufferWidth;
+            DisplayHeight = graphics.PreferredBackBufferHeight;
             //mp stuff
             OwnName = "Plr " + new Random().Next(100);
             TheScoreManager =new ScoreManager();
@@ -253,7 +253,7 @@ namespace AirCombat3D
                 ClientRx.JoinMulticastGroup(MulticastAddress);
                 RxUDPPacket = null;
                 ReceivedMessage = "None";
-                ClientTx = new UdpClient(LocalTxEndPoint);
+                ClientTx = new UdpClient();
                 ClientTx.JoinMulticastGroup(MulticastAddress);
                 TxUDPPacket = null;
                 TheReceivingThread = new Thread(ReceiveProcessing);

@@ -1,0 +1,10 @@
+namespace AirCombat3D
+{
+    //What an enemy aircraft is doing
+    public enum MotionBehaviour
+    {
+        NormalMotion,
+        Pursuit,
+        Engaging
+    }
+}
