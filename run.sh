@@ -13,7 +13,7 @@ trap cleanup EXIT
 
 screen() {
     Xvfb :$1 -screen 0 1280x720x24 -nolisten tcp >/dev/null 2>&1 & PIDS+=($!)
-    for i in $(seq 50); do [ -e /tmp/.X11-unix/X$1 ] && break; sleep 0.1; done
+    for i in $(seq 50); do DISPLAY=:$1 xdotool getdisplaygeometry >/dev/null 2>&1 && break; sleep 0.2; done
     DISPLAY=:$1 matchbox-window-manager -use_titlebar no >/dev/null 2>&1 & PIDS+=($!)
 }
 game() {  # display, then the command that enters the phone's network namespace

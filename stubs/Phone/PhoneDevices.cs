@@ -1,7 +1,7 @@
 // Stand-in for the phone's devices on a desktop, attached where Android attaches the game's view (SetContentView):
 // - touch screen: the mouse is the finger; presses, moves and releases go into MonoGame's touch panel
 //   (its internal TouchPanel.AddEvent), so gestures and TouchPanel.GetState work as on a phone;
-// - Back key: Escape presses Back on an SDL virtual game controller (button 4), which GamePad reads;
+// - Back key: Escape presses Back on an SDL virtual game controller (button 4), which GamePad reads for one frame;
 // - accelerometer: a phone held in landscape, tilted back 45 degrees; the arrow keys tilt it (Up/Down pitch, Left/Right roll).
 // SDL's event watch sees the mouse and key events in the game's own event loop.
 using System;
@@ -27,9 +27,11 @@ namespace AirCombat3D.Phone
 
         static EventFilter TheFilter;                 // kept alive while SDL holds it
         static SetVirtualButtonFn SetVirtualButton;
+        static Action JoystickUpdate;
         static IntPtr VirtualPad;
         static Action<int, TouchLocationState, Vector2, bool> AddTouchEvent;
         static volatile bool Up, Down, Left, Right;
+        static bool BackHeld;
         static float Pitch, Roll;
 
         public static void Attach(GameWindow View)
@@ -41,6 +43,9 @@ namespace AirCombat3D.Phone
             int PadIndex = Function<AttachVirtualFn>(Sdl, "SDL_JoystickAttachVirtual")(1, 6, 15, 0);   // 1: a game controller
             VirtualPad = Function<JoystickOpenFn>(Sdl, "SDL_JoystickOpen")(PadIndex);
             SetVirtualButton = Function<SetVirtualButtonFn>(Sdl, "SDL_JoystickSetVirtualButton");
+            JoystickUpdate = Function<Action>(Sdl, "SDL_JoystickUpdate");
+            Game TheGame = (Game)typeof(Game).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            TheGame.Components.Add(new BackKeyRelease(TheGame));
             TheFilter = OnEvent;
             Function<AddEventWatchFn>(Sdl, "SDL_AddEventWatch")(TheFilter, IntPtr.Zero);
         }
@@ -62,13 +67,36 @@ namespace AirCombat3D.Phone
             {
                 bool Pressed = Type == KeyDown;
                 int ScanCode = *(int*)(Event + 16);
-                if (ScanCode == ScanEscape) SetVirtualButton(VirtualPad, BackButton, (byte)(Pressed ? 1 : 0));
+                bool Repeat = *(byte*)(Event + 13) != 0;
+                if (ScanCode == ScanEscape && Pressed && !Repeat)
+                {
+                    SetVirtualButton(VirtualPad, BackButton, 1);
+                    BackHeld = true;
+                }
                 if (ScanCode == ScanUp) Up = Pressed;
                 if (ScanCode == ScanDown) Down = Pressed;
                 if (ScanCode == ScanLeft) Left = Pressed;
                 if (ScanCode == ScanRight) Right = Pressed;
             }
             return 1;
+        }
+
+        // As Android's Back key: one press is seen by one frame of the game, then released
+        class BackKeyRelease : GameComponent
+        {
+            public BackKeyRelease(Game TheGame) : base(TheGame)
+            {
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                if (BackHeld)
+                {
+                    SetVirtualButton(VirtualPad, BackButton, 0);
+                    JoystickUpdate();
+                    BackHeld = false;
+                }
+            }
         }
 
         // The accelerometer in Android's units and device axes (m/s2; x along the top edge in landscape,
