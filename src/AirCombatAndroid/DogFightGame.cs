@@ -1088,6 +1088,7 @@ namespace AirCombat3D
                 if (TheGameState == GameState.Playing)
                 {
                     TheScoreManager.ReviewFinalScore(false);
+                    TheMultiPlayerMode = MutliplayerState.Single;           //Reset from multiplayer!!
                     TheGameState = GameState.MainPage;
                 }
             }

@@ -355,6 +355,7 @@ namespace AirCombat3D
             {
                 ClearScoreList();
                 DogFightGame.PlayerCompentency = 0.70f;
+                PersistGameScores();
             }
                 
         }
