@@ -751,7 +751,7 @@ namespace AirCombat3D
             int Indx = 0;
             if (AirBaseList.Count > 1)
             {
-                Indx = RandomInteger(0, AirBaseList.Count - 1);   //Just selects one randomly - Problem is multiplayer start position interference
+                Indx = RandomInteger(0, AirBaseList.Count);   //Just selects one randomly - Problem is multiplayer start position interference
             }
             ThePlayer.ReInitialisePosition(AirBaseList[Indx].Position, AirBaseList[Indx].Orientation + Math.PI);
             ThePlayer.Health = 50;

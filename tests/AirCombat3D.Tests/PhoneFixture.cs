@@ -144,6 +144,8 @@ namespace AirCombat3D.Tests
             Tap((Rectangle)Field("PlayButtonRect"));
             Until(() => (bool)Field("SensorCalibrated"));
             Tap((Rectangle)Field("CalibratedButtonRect"));
+            // The mission starts on a random airbase: the tests use the first, where a crash respawns
+            DogFightGame.ThePlayer.ReInitialisePosition(DogFightGame.AirBaseList[0].Position, DogFightGame.AirBaseList[0].Orientation + Math.PI);
         }
 
         // Another phone on the same network
