@@ -182,5 +182,21 @@ namespace AirCombat3D.Tests
             TheMapSelection = MapSelector.MapA;
             TheGameDifficulty = GameDifficulty.Easy;
         }
+
+        [Fact]
+        public void MissionsStartOnEachOfTheMapsAirbases()
+        {
+            Phone.State = GameState.MainPage;
+            TheMapSelection = MapSelector.MapC;
+            bool[] Started = new bool[3];
+            for (int Ctr = 0; Ctr < 40; Ctr++)
+            {
+                Phone.Call("ReLoadMissionObjects");
+                int Base = AirBaseList.FindIndex(AirBase => AirBase.Position.X == ThePlayer.Position.X && AirBase.Position.Z == -ThePlayer.Position.Z);
+                Started[Base] = true;
+            }
+            TheMapSelection = MapSelector.MapA;
+            Assert.All(Started, Assert.True);
+        }
     }
 }
