@@ -7,15 +7,13 @@ namespace AirCombat3D
     //Reads the phone's accelerometer through Android's sensor service; GetState gives the latest reading in m/s2 on the device axes
     public class GameAccelerometer : Java.Lang.Object, ISensorEventListener
     {
-        static GameAccelerometer TheListener;
         static readonly object ReadingLock = new object();
         static AccelerometerState TheState;
 
         public static void Initialize()
         {
             SensorManager TheSensorManager = (SensorManager)Game.Activity.GetSystemService(Context.SensorService);
-            TheListener = new GameAccelerometer();
-            TheSensorManager.RegisterListener(TheListener, TheSensorManager.GetDefaultSensor(SensorType.Accelerometer), SensorDelay.Game);
+            TheSensorManager.RegisterListener(new GameAccelerometer(), TheSensorManager.GetDefaultSensor(SensorType.Accelerometer), SensorDelay.Game);
         }
 
         public static AccelerometerState GetState()
