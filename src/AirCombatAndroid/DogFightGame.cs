@@ -1078,6 +1078,7 @@ namespace AirCombat3D
                     || (TheGameState == GameState.AppsPage) || (TheGameState == GameState.MissionFailedScreen)
                     || (TheGameState == GameState.MissionSuccessScreen))
                 {
+                    if (TheGameState == GameState.Calibrating) TheMultiPlayerMode = MutliplayerState.Single;   //Reset from multiplayer!!
                     TheGameState = GameState.MainPage;
                 }
                 if (TheGameState == GameState.LobbyPage)

@@ -59,9 +59,19 @@ namespace AirCombat3D.Tests
             Assert.Equal(GameState.MainPage, Phone.State);
             Phone.Tap((Rectangle)Phone.Field("PlayButtonRect"));
             int Enemies = EnemyAircraftList.Count;
+            // Back on the calibration screen of a multiplayer start
+            TheMultiPlayerMode = MutliplayerState.StartingMultiPlayer;
+            Phone.State = GameState.LobbyPage;
+            Phone.Frames(1);
+            Assert.Equal(GameState.Calibrating, Phone.State);
+            Back();
+            Assert.Equal(GameState.MainPage, Phone.State);
+            Phone.Tap((Rectangle)Phone.Field("PlayButtonRect"));
+            int EnemiesAfterCalibration = EnemyAircraftList.Count;
             TheMultiPlayerMode = MutliplayerState.Single;
             Phone.State = GameState.MainPage;
             Assert.NotEqual(0, Enemies);
+            Assert.NotEqual(0, EnemiesAfterCalibration);
         }
     }
 }
