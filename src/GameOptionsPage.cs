@@ -108,7 +108,7 @@ namespace AirCombat3D
 
         public void ScrollPage(float DeltaVert)
         {
-            if (ListPagePosition < -700.0f)
+            if (ListPagePosition + DeltaVert < -700.0f)
             {
                 EasyTickPos.Y = -545;
                 MediumTickPos.Y = -475;
@@ -132,7 +132,7 @@ namespace AirCombat3D
             }
             else
             {
-                if (ListPagePosition > 0.0f)
+                if (ListPagePosition + DeltaVert > 0.0f)
                 {
                     ListPagePosition = 0.0f;
                     EasyTickPos.Y = 155;

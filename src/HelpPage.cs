@@ -31,13 +31,13 @@ namespace AirCombat3D
 
         public void ScrollPage(float DeltaVert)
         {
-            if (ListPagePosition < -1250.0f)
+            if (ListPagePosition + DeltaVert < -1250.0f)
             {
                 ListPagePosition = -1250.0f;
             }
             else
             {
-                if (ListPagePosition > 0.0f)
+                if (ListPagePosition + DeltaVert > 0.0f)
                 {
                     ListPagePosition = 0.0f;
                 }

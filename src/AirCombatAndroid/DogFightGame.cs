@@ -257,13 +257,15 @@ namespace AirCombat3D
                 ClientTx.JoinMulticastGroup(MulticastAddress);
                 TxUDPPacket = null;
                 TheReceivingThread = new Thread(ReceiveProcessing);
+                TheReceivingThread.IsBackground = true;        //Ends with the game
                 TheReceivingThread.Start();
             }
             catch (Exception e)
             {
                 DebugString = "Network Exception " + e.Message;
                 ClientTx = null;
-                ClientTx = null;
+                if (ClientRx != null) ClientRx.Close();
+                ClientRx = null;
             }
             LobbyTXMessage = "Nothing being Set";
             base.Initialize();
@@ -377,8 +379,9 @@ namespace AirCombat3D
                         }
                         else if (EnemyPlayerList.Count < 3)       //Else a new player and also limited to 3 enemy players
                         {
-                            EnemyPlayerList.Add(new EnemyPlayer(aPlayer));
-                            EnemyPlayerList[EnemyPlayerList.Count - 1].Load(GameContentManager);
+                            EnemyPlayer NewEnemyPlayer = new EnemyPlayer(aPlayer);
+                            NewEnemyPlayer.Load(GameContentManager);
+                            EnemyPlayerList = new List<EnemyPlayer>(EnemyPlayerList) { NewEnemyPlayer };    //A new list, as the game thread may be going through the old one
                         }
                     }
                 }
@@ -399,8 +402,11 @@ namespace AirCombat3D
                 {
                     if (TheGameState == GameState.Playing)
                     {
-                        if (packets[3] == "Gun")  ThePlayer.TakeHit(WeaponType.MachineGun);         //Take the hit and process the weapon hit
-                        if (packets[3] == "Rocket")  ThePlayer.TakeHit(WeaponType.Rocket);
+                        lock (ThePlayer)                         //Not while the game loop shows and resets the last hit
+                        {
+                            if (packets[3] == "Gun")  ThePlayer.TakeHit(WeaponType.MachineGun);         //Take the hit and process the weapon hit
+                            if (packets[3] == "Rocket")  ThePlayer.TakeHit(WeaponType.Rocket);
+                        }
                         ChildMessage = "Event";                  //Need to post the event back to the shooter
                         if (ThePlayer.Health > 0)               //Post health state back to shooter who will animate as appropriate
                         {
@@ -428,7 +434,7 @@ namespace AirCombat3D
                                 TheExplosion.CreateSmallExplosion(ScreenCentre);
                                 TheSmoke.CreateSmallExplosion(ScreenCentre);
                             }                                            //Process explosions for the kills
-                            if ((packets[2] == "Killed") || (packets[2] == "Crash"))
+                            if (((packets[2] == "Killed") || (packets[2] == "Crash")) && EnemyPlayerList[EnemyId].IsAlive)    //Counted once, though the kill is posted twice
                             {
                                 EnemyPlayerList[EnemyId].IsAlive = false;
                                 DogFightGame.NbrTargetsLeft--;
@@ -1025,11 +1031,14 @@ namespace AirCombat3D
                 TheWeaponSystem.UpdateWeaponsSystem();
             }
             //Did we just take a nasty hit
-            if (ThePlayer.JustTakenHit != WeaponType.None)
+            lock (ThePlayer)
             {
-                DisplayPlayerExplosion(false, ThePlayer.JustTakenHit);
-                ThePlayer.JustTakenHit = WeaponType.None;
-            }  
+                if (ThePlayer.JustTakenHit != WeaponType.None)
+                {
+                    DisplayPlayerExplosion(false, ThePlayer.JustTakenHit);
+                    ThePlayer.JustTakenHit = WeaponType.None;
+                }
+            }
             //See if something in my airplane has crashed
             if (ThePlayer.Health <= 0)
             {
@@ -1051,7 +1060,7 @@ namespace AirCombat3D
                 ScreenCountdown = 75;     //Display IMDead screen for 75 frames
             }
             //Have I won ? 
-            if ((NbrTargetsLeft <= 0) && (ThePlayer.ThePlayerStatus == PlayerStatus.AirstripGrounded))
+            else if ((NbrTargetsLeft <= 0) && (ThePlayer.ThePlayerStatus == PlayerStatus.AirstripGrounded))
             {
                 TheScoreManager.ReviewFinalScore(true);
                 TheGameState = GameState.MissionSuccessScreen;

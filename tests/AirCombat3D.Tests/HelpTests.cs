@@ -17,17 +17,17 @@ namespace AirCombat3D.Tests
             Phone.State = GameState.MainPage;
             Phone.Tap((Rectangle)Phone.Field("HelpButtonRect"));
             Assert.Equal(GameState.HelpPage, Phone.State);
-            // Far past either end the page stays there, within the one drag step that it takes to notice
+            // Dragged far past either end, the page stops at it
             for (int Ctr = 0; Ctr < 4; Ctr++)
             {
                 Phone.Drag(640, 650, -50, 10);
             }
-            Assert.InRange(PagePosition(), -1300f, -1250f);
+            Assert.Equal(-1250f, PagePosition());
             for (int Ctr = 0; Ctr < 4; Ctr++)
             {
                 Phone.Drag(640, 100, 50, 10);
             }
-            Assert.InRange(PagePosition(), 0f, 50f);
+            Assert.Equal(0f, PagePosition());
             Phone.State = GameState.MainPage;
         }
     }

@@ -40,8 +40,12 @@ namespace AirCombat3D.Tests
             Phone.Send("Fire,Plr Test," + OwnName + ",Rocket,");
             Assert.True(Phone.Until(() => ThePlayer.Health < 50));
             Assert.Equal(50 - (int)(12 * PlayerCompentency), ThePlayer.Health);
+            // The other phone posts its death twice, in the reply to the shot and from its own loop; then a health post to wait for
             Phone.Send("Event,Plr Test,Killed,");
-            Assert.True(Phone.Until(() => NbrTargetsLeft == 0));
+            Phone.Send("Event,Plr Test,Killed,");
+            Phone.Send("Event,Plr Test,Health,7,");
+            Assert.True(Phone.Until(() => Other.Health == 7));
+            Assert.Equal(0, NbrTargetsLeft);
             Assert.False(Other.IsAlive);
             Assert.Equal(1, TheScoreManager.NbrTargets);
             Leave();

@@ -199,8 +199,12 @@ namespace AirCombat3D
                 CrashSound.Play();
             }
             Health -= (int)(35.0f * DogFightGame.PlayerCompentency);
+            if (Health <= 0)
+            {
+                Health = 0;
+            }
             ThePlayerStatus = PlayerStatus.Crashed;
-            HealthBarRect.Width = Health * 3;
+            HealthBarRect.Width = Health * 5;
             ReferenceSpeed = 0.0;
             Speed = 0.0;
             Position.Y = TerrainGrid.GetExactHeightAt(Position.X, -1.0f * Position.Z) + MinAltitude;
@@ -320,11 +324,11 @@ namespace AirCombat3D
                 int DamageInflicted = (int)(CheckOwnDamage(HitByWeapon) * DogFightGame.PlayerCompentency);
 
                 Health = Health - DamageInflicted;
-                HealthBarRect.Width = Health * 5;
                 if (Health <= 0)
                 {
                     Health = 0;
                 }
+                HealthBarRect.Width = Health * 5;
 
                 if (DogFightGame.SoundsEnabled)
                 {

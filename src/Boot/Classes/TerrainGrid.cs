@@ -140,6 +140,7 @@ namespace AirCombat3D
 
             terrainVertices = GenerateNormalsForTriangleStrip(terrainVertices, terrainIndices);
 
+            if (terrainVertexBuffer != null) terrainVertexBuffer.Dispose();
             terrainVertexBuffer = new VertexBuffer(TheDevice, typeof(VertexPositionNormalTexture), terrainVertices.Length, BufferUsage.WriteOnly);
             terrainVertexBuffer.SetData(terrainVertices);
         }
@@ -147,6 +148,7 @@ namespace AirCombat3D
         void dynTerrainIndexBuffer_ContentLost(object sender, EventArgs e)
         {
             dynTerrainIndexBuffer.Dispose();
+            dynTerrainIndexBuffer = new DynamicIndexBuffer(TheDevice, IndexElementSize.SixteenBits, indicesList.Count, BufferUsage.WriteOnly);
             dynTerrainIndexBuffer.SetData(indicesList.ToArray(), 0, indicesList.Count, SetDataOptions.Discard);
         }
 
@@ -167,7 +169,7 @@ namespace AirCombat3D
             for (int x = 0; x < TerrainGrid.GridWidth + 1; x++)
                     HeightMap[x, TerrainGrid.GridWidth] = HeightMap[x, TerrainGrid.GridWidth - 1];
 
-            for (int z = 0; z < TerrainGrid.GridWidth; z++)
+            for (int z = 0; z < TerrainGrid.GridWidth + 1; z++)
                     HeightMap[TerrainGrid.GridWidth, z] = HeightMap[TerrainGrid.GridWidth - 1, z];
         }
 
@@ -178,8 +180,8 @@ namespace AirCombat3D
 
             bool BadPosition = HeightmapX < 0.0;
             BadPosition |= HeightmapZ < 0.0;
-            BadPosition |= HeightmapX > TerrainGrid.HeightMap.GetLength(0) - 1;
-            BadPosition |= HeightmapZ > TerrainGrid.HeightMap.GetLength(1) - 1;
+            BadPosition |= HeightmapX >= TerrainGrid.HeightMap.GetLength(0) - 1;
+            BadPosition |= HeightmapZ >= TerrainGrid.HeightMap.GetLength(1) - 1;
             if (BadPosition)
                 return 1;
             int Xint = (int)HeightmapX;
@@ -463,7 +465,7 @@ namespace AirCombat3D
                 pass.Apply();
                 TheDevice.SetVertexBuffer(terrainVertexBuffer);
                 TheDevice.Indices = (dynTerrainIndexBuffer);
-                TheDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, 128*128, 0, NxtTriangleList);
+                TheDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, terrainVertexBuffer.VertexCount, 0, NxtTriangleList);
             }
         }
     }

@@ -101,10 +101,9 @@ namespace AirCombat3D
                    
             try
             {
-                IsolatedStorageFile theStore;
-                theStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.Assembly | IsolatedStorageScope.User, null, null);
+                using IsolatedStorageFile theStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.Assembly | IsolatedStorageScope.User, null, null);
 
-                Stream theFile = new IsolatedStorageFileStream("AirCombat3DFile", FileMode.Create, theStore);
+                using Stream theFile = new IsolatedStorageFileStream("AirCombat3DFile", FileMode.Create, theStore);
 
                 BinaryWriter theWriter = new BinaryWriter(theFile);
 
@@ -136,10 +135,9 @@ namespace AirCombat3D
 
             try
             {
-                IsolatedStorageFile theStore;
-                theStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.Assembly | IsolatedStorageScope.User, null, null);
+                using IsolatedStorageFile theStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.Assembly | IsolatedStorageScope.User, null, null);
 
-                Stream theFile = new IsolatedStorageFileStream("AirCombat3DFile", FileMode.Open, theStore);
+                using Stream theFile = new IsolatedStorageFileStream("AirCombat3DFile", FileMode.Open, theStore);
 
                 BinaryReader theReader = new BinaryReader(theFile);
 
@@ -289,6 +287,7 @@ namespace AirCombat3D
             if (DogFightGame.Cheated)
             {
                 CurrentNarrative = " But You Cheated in this Game!";
+                FinalScore = 0;
             }
 
             //Do a Final Score and narrative bubble sort.  Very efficient as the list is short

@@ -287,6 +287,12 @@ namespace AirCombat3D
 
                 
             }
+            else if (LandingCount > 0)
+            {
+                //Climbed away or left the approach: the next approach starts afresh
+                LandingCount = 0;
+                DogFightGame.ThePlayer.OnFinalApproach = false;
+            }
         }
 
 

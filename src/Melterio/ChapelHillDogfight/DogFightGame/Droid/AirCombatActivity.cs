@@ -27,11 +27,14 @@ namespace AirCombat3D
        ConfigurationChanges = Android.Content.PM.ConfigChanges.Keyboard | Android.Content.PM.ConfigChanges.KeyboardHidden | Android.Content.PM.ConfigChanges.Orientation)]
     public class AirCombatActivity : Microsoft.Xna.Framework.AndroidGameActivity
     {
+        private DogFightGame TheGame;
+
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
             Game.Activity = this;
             var g = new DogFightGame();
+            TheGame = g;
             TerrainGrid.HeightMapA = new float[129, 129];
 
             LoadHeightMapFile("HeightmapA.raw", ref TerrainGrid.HeightMapA);
@@ -50,6 +53,10 @@ namespace AirCombat3D
         {
             base.OnRestart();
             Game.Activity = this;
+            if (TheGame != null)
+            {
+                return;     //The game made in OnCreate still runs and resumes where it was left
+            }
             var g = new DogFightGame();
             TerrainGrid.HeightMapA = new float[129, 129];
 
