@@ -352,7 +352,7 @@ namespace AirCombat3D
 
                         if (TakeOffCount > 50)
                         {
-                            DogFightGame.ThePlayer.ThePlayerStatus = PlayerStatus.Flying;
+                            DogFightGame.ThePlayer.ThePlayerStatus = PlayerStatus.InFlight;
                             DogFightGame.ThePlayer.OnFinalApproach = false;
                             if (DogFightGame.SoundsEnabled) LaunchSound.Play();
 
@@ -392,7 +392,7 @@ namespace AirCombat3D
 
                         if (TakeOffCount > 60)
                         {
-                            DogFightGame.ThePlayer.ThePlayerStatus = PlayerStatus.Flying;
+                            DogFightGame.ThePlayer.ThePlayerStatus = PlayerStatus.InFlight;
                             DogFightGame.ThePlayer.OnFinalApproach = false;
                             if (DogFightGame.SoundsEnabled) LaunchSound.Play();
 
@@ -433,7 +433,7 @@ namespace AirCombat3D
 
                         if (TakeOffCount > 75)
                         {
-                            DogFightGame.ThePlayer.ThePlayerStatus = PlayerStatus.Flying;
+                            DogFightGame.ThePlayer.ThePlayerStatus = PlayerStatus.InFlight;
                             DogFightGame.ThePlayer.OnFinalApproach = false;
                             if (DogFightGame.SoundsEnabled) LaunchSound.Play();
 

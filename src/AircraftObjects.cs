@@ -278,8 +278,8 @@ namespace AirCombat3D // Version January 11, 2012
             // 5-12-2012: This is an expensive function but it was needed to de-clutter the rest of the NPC code...
             if (AircraftInView)
             {
-                Vector3 HavocTarget = Position; HavocTarget.Y = HavocTarget.Y + 1.0f;   // Height of NPC seen from player...
-                LOSInView = TerrainGrid.CheckLOSWithPlayer(DogFightGame.ThePlayer.Position, HavocTarget);
+                Vector3 TestPosition = Position; TestPosition.Y = TestPosition.Y + 1.0f;   // Height of NPC seen from player...
+                LOSInView = TerrainGrid.CheckLOSWithPlayer(DogFightGame.ThePlayer.Position, TestPosition);
             }
             else { LOSInView = false; }
         }
@@ -298,14 +298,14 @@ namespace AirCombat3D // Version January 11, 2012
             // Compute actual steering
             if (TheAircraftType == AircraftType.ModernFighter)
             {
-                SteerAngle = 0.85 * SteerAngle + 0.15 * LimitAngleRangle(DesiredHeading - Heading);
-                Heading = LimitAngleRangle(Heading + 0.06 * SteerAngle);
+                SteerAngle = 0.85 * SteerAngle + 0.15 * LimitAngleRange(DesiredHeading - Heading);
+                Heading = LimitAngleRange(Heading + 0.06 * SteerAngle);
             }
             else
             {
                 // Bombers turn slower...
-                SteerAngle = 0.925 * SteerAngle + 0.075 * LimitAngleRangle(DesiredHeading - Heading);
-                Heading = LimitAngleRangle(Heading + 0.04 * SteerAngle);
+                SteerAngle = 0.925 * SteerAngle + 0.075 * LimitAngleRange(DesiredHeading - Heading);
+                Heading = LimitAngleRange(Heading + 0.04 * SteerAngle);
             }
         }
 
@@ -322,14 +322,14 @@ namespace AirCombat3D // Version January 11, 2012
             // Compute actual steering - modern fighter first
             if (TheAircraftType == AircraftType.ModernFighter)
             {
-                SteerAngle = 0.9 * SteerAngle + 0.1 * LimitAngleRangle(DesiredHeading - Heading);
-                Heading = LimitAngleRangle(Heading + 0.05 * SteerAngle);
+                SteerAngle = 0.9 * SteerAngle + 0.1 * LimitAngleRange(DesiredHeading - Heading);
+                Heading = LimitAngleRange(Heading + 0.05 * SteerAngle);
             }
             else
             {
                 // Bombers turn slower...
-                SteerAngle = 0.95 * SteerAngle + 0.05 * LimitAngleRangle(DesiredHeading - Heading);
-                Heading = LimitAngleRangle(Heading + 0.04 * SteerAngle);
+                SteerAngle = 0.95 * SteerAngle + 0.05 * LimitAngleRange(DesiredHeading - Heading);
+                Heading = LimitAngleRange(Heading + 0.04 * SteerAngle);
             }
 
             // This is used by the modern fighters...
@@ -355,7 +355,7 @@ namespace AirCombat3D // Version January 11, 2012
             return (Result);
         }
 
-        public double LimitAngleRangle(double Angle)
+        public double LimitAngleRange(double Angle)
         {
             // We limit angles to the range -PI to PI
             if (Angle > Math.PI) { Angle = Angle - 2 * Math.PI; }
@@ -417,7 +417,7 @@ namespace AirCombat3D // Version January 11, 2012
                         DrawEffect.View = CameraViewMatrix;
                         DrawEffect.Projection = TheViewProjection;
                         DrawEffect.FogEnabled = false;
-                        if (DogFightGame.TheEnvironment == EnvironmentalConditions.Day) { DrawEffect.EnableDefaultLighting(); }
+                        if (DogFightGame.TheEnvironment == EnvironmentalConditions.Daylight) { DrawEffect.EnableDefaultLighting(); }
                         if (DogFightGame.TheEnvironment == EnvironmentalConditions.Twilight) { DrawEffect.DiffuseColor = new Vector3(0.125f, 0.125f, 0.125f); }
                         if (DogFightGame.TheEnvironment == EnvironmentalConditions.Night) { DrawEffect.DiffuseColor = new Vector3(0.1f, 0.1f, 0.1f); }
                         if (DogFightGame.TheEnvironment == EnvironmentalConditions.Foggy)
@@ -433,7 +433,7 @@ namespace AirCombat3D // Version January 11, 2012
                     DrawModelMesh.Draw();
                 }
                 // Add the lights on the underside of the vessels - gives a tremendous impression of turbo charge!
-                if (DogFightGame.TheEnvironment != EnvironmentalConditions.Day)
+                if (DogFightGame.TheEnvironment != EnvironmentalConditions.Daylight)
                 {
                     foreach (ModelMesh DrawModelMesh in AircraftLights.Meshes)
                     {
@@ -628,8 +628,8 @@ namespace AirCombat3D // Version January 11, 2012
                 if (SpeedIntervalCount > 0)
                 {
                     // New speed estimate...
-                    double DeltaX = Math.Sqrt((NewX - PrevRepX) * (NewX - PrevRepX) + (NewZ - PrevRepZ) * (NewZ - PrevRepZ));
-                    float NewSpeed = (float)DeltaX / SpeedIntervalCount;
+                    double DistanceMoved = Math.Sqrt((NewX - PrevRepX) * (NewX - PrevRepX) + (NewZ - PrevRepZ) * (NewZ - PrevRepZ));
+                    float NewSpeed = (float)DistanceMoved / SpeedIntervalCount;
                     if (NewSpeed < 1.25f) { Speed = 0.7f * Speed + 0.3f * NewSpeed; }
 
                     // Copy old coordinates
@@ -692,8 +692,8 @@ namespace AirCombat3D // Version January 11, 2012
             // 5-12-2012: This is an expensive function but it was needed to de-clutter the rest of the NPC code...
             if (AircraftInView)
             {
-                Vector3 HavocTarget = Position; HavocTarget.Y = HavocTarget.Y + 1.0f;   // Height of NPC seen from player...
-                LOSInView = TerrainGrid.CheckLOSWithPlayer(DogFightGame.ThePlayer.Position, HavocTarget);
+                Vector3 TestPosition = Position; TestPosition.Y = TestPosition.Y + 1.0f;   // Height of NPC seen from player...
+                LOSInView = TerrainGrid.CheckLOSWithPlayer(DogFightGame.ThePlayer.Position, TestPosition);
             }
             else { LOSInView = false; }
         }
@@ -717,7 +717,7 @@ namespace AirCombat3D // Version January 11, 2012
                         DrawEffect.View = CameraViewMatrix;
                         DrawEffect.Projection = TheViewProjection;
                         DrawEffect.FogEnabled = false;
-                        if (DogFightGame.TheEnvironment == EnvironmentalConditions.Day) { DrawEffect.EnableDefaultLighting(); }
+                        if (DogFightGame.TheEnvironment == EnvironmentalConditions.Daylight) { DrawEffect.EnableDefaultLighting(); }
                         if (DogFightGame.TheEnvironment == EnvironmentalConditions.Twilight) { DrawEffect.DiffuseColor = new Vector3(0.125f, 0.125f, 0.125f); }
                         if (DogFightGame.TheEnvironment == EnvironmentalConditions.Night) { DrawEffect.DiffuseColor = new Vector3(0.1f, 0.1f, 0.1f); }
                         if (DogFightGame.TheEnvironment == EnvironmentalConditions.Foggy)
@@ -733,7 +733,7 @@ namespace AirCombat3D // Version January 11, 2012
                     DrawModelMesh.Draw();
                 }
                 // Add the lights on the underside of the vessels - gives a tremendous impression of turbo charge!
-                if (DogFightGame.TheEnvironment != EnvironmentalConditions.Day)
+                if (DogFightGame.TheEnvironment != EnvironmentalConditions.Daylight)
                 {
                     foreach (ModelMesh DrawModelMesh in AircraftLights.Meshes)
                     {

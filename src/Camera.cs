@@ -28,11 +28,11 @@ namespace AirCombat3D
 
         #region Public Methods
 
-        public void Update(Vector3 NewCameraPosition, Vector3 Target, Vector3 RolledCamerUp)
+        public void Update(Vector3 NewCameraPosition, Vector3 Target, Vector3 RolledCameraUp)
         {           
             TheCameraPosition = NewCameraPosition;
-            CameraUp = RolledCamerUp;
-            TheCameraView = Matrix.CreateLookAt(TheCameraPosition, Target, RolledCamerUp);
+            CameraUp = RolledCameraUp;
+            TheCameraView = Matrix.CreateLookAt(TheCameraPosition, Target, RolledCameraUp);
         }
         #endregion
     }

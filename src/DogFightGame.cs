@@ -128,13 +128,13 @@ namespace AirCombat3D
         public static int NbrTargetsLeft;
         public static bool Cheated;
         public static ScoreManager TheScoreManager;
-        public static float PlayerCompentency;
+        public static float PlayerCompetency;
         public static MutliplayerState TheMultiPlayerMode;
         public LobbyPage TheLobbyPage;
         public static List<EnemyPlayer> EnemyPlayerList;
         public static string OwnName; 
         string LobbyRxMessage;
-        string PosionalRxMessage;
+        string PositionalRxMessage;
         string ReceivedMessage;
         string LobbyTXMessage;
         UdpClient ClientRx;
@@ -849,7 +849,7 @@ namespace AirCombat3D
             //Update the postion of the camera based on what the player has done to the motion parameters
             TheCamera.Update(ThePlayer.Position, ThePlayer.ReturnCameraTarget(), ThePlayer.ReturnCameraUp());
             //Check other player stuff to send to other players in this game
-            if (ThePlayer.ThePlayerStatus == PlayerStatus.AirborneStable)
+            if (ThePlayer.ThePlayerStatus == PlayerStatus.InFlight)
             {
                 String TransmitMessage;
                 //Going to transmit all the main motion parameters - using ',' separated string
@@ -883,7 +883,7 @@ namespace AirCombat3D
                 enemy.UpdateMotion();
             }
             //Then decide what things are most important to updtae in this frame
-            if (ThePlayer.ThePlayerStatus == PlayerStatus.AirborneStable)
+            if (ThePlayer.ThePlayerStatus == PlayerStatus.InFlight)
             {
                 //Check for landing
                 for (int Ctr = 0; Ctr < AirBaseList.Count; Ctr++)
@@ -924,7 +924,7 @@ namespace AirCombat3D
                 TheHUDDisplay.Update(ThePlayer.Pitch, ThePlayer.Roll, ThePlayer.Heading);
                 if ((TheCurrentlyEngagedSiteId == -1) && (TheCurrentlyEngagedAircraftId == -1) && (TheCurrentlyEngagedPlayerId == -1))
                 {
-                    if (ThePlayer.ThePlayerStatus == PlayerStatus.AirborneStable)  TheHUDDisplay.SetFlying();
+                    if (ThePlayer.ThePlayerStatus == PlayerStatus.InFlight)  TheHUDDisplay.SetFlying();
                     else TheHUDDisplay.SetGrounded();
                 }
                 //Radar needs the viewing angle - which is yaw or heading
@@ -953,7 +953,7 @@ namespace AirCombat3D
             //Player Player and Enemy Aircraft Engagement
             if ((UpdateSchedule == 1) || (UpdateSchedule == 4) || (UpdateSchedule == 8))
             {
-                if (ThePlayer.ThePlayerStatus == PlayerStatus.AirborneStable)
+                if (ThePlayer.ThePlayerStatus == PlayerStatus.InFlight)
                 {
                     TheCurrentlyEngagedAircraftId = -1;    //No aircraft will have been engaged so the actual ids are set to -1
                     TheCurrentlyEngagedSiteId = -1;

@@ -1,14 +1,11 @@
 namespace AirCombat3D
 {
-    //Chosen on the options page; daylight is read under several names
+    //Chosen on the options page
     public enum EnvironmentalConditions
     {
         Daylight,
         Twilight,
         Night,
-        Foggy,
-        DayLight = Daylight,
-        Day = Daylight,
-        Sunny = Daylight
+        Foggy
     }
 }

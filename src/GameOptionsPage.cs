@@ -27,7 +27,7 @@ namespace AirCombat3D
         Rectangle DifficultSelectBox;
 
         Rectangle DayTimeSelectBox;
-        Rectangle TwilisghtSelectBox;
+        Rectangle TwilightSelectBox;
         Rectangle NightTimeSelectBox;
         Rectangle FoggySelectBox;
 
@@ -72,7 +72,7 @@ namespace AirCombat3D
             DifficultTickPos = new Vector2(280,295);
 
             DayTimeSelectBox = new Rectangle(280,455,70,70);
-            TwilisghtSelectBox = new Rectangle(280,530,70,70);
+            TwilightSelectBox = new Rectangle(280,530,70,70);
             NightTimeSelectBox = new Rectangle(280,590,70,70);
             FoggySelectBox = new Rectangle(280,655,70,70);
             DayTimeTickPos = new Vector2(280,455);
@@ -223,7 +223,7 @@ namespace AirCombat3D
                 DogFightGame.TheEnvironment = EnvironmentalConditions.Daylight;
             }
 
-            if (TwilisghtSelectBox.Contains(XTouch, YTouchOffSet))
+            if (TwilightSelectBox.Contains(XTouch, YTouchOffSet))
             {
                 DogFightGame.TheEnvironment = EnvironmentalConditions.Twilight;
             }

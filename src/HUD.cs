@@ -23,7 +23,7 @@ namespace AirCombat3D
         Rectangle HUDACIconRect;
 
         // Rectangle for the Enemy Health HUD Cursor. This one is displayed above the Aircrafts.
-        Rectangle HUDHealthBorderRrct;
+        Rectangle HUDHealthBorderRect;
         Rectangle HealthBarRect;
 
         // Flying HUD set. Cursor and Horizon Marker.
@@ -95,7 +95,7 @@ namespace AirCombat3D
             IConOrigin = new Vector2(FlyingIconTXT.Width / 2, FlyingIconTXT.Height / 2);
 
             // healthbar position relative to screen dimensions.
-            HUDHealthBorderRrct = new Rectangle((DogFightGame.DisplayWidth /2 )+50, (DogFightGame.DisplayHeight / 2) - 75, 52, 12); // HUD backdrop
+            HUDHealthBorderRect = new Rectangle((DogFightGame.DisplayWidth /2 )+50, (DogFightGame.DisplayHeight / 2) - 75, 52, 12); // HUD backdrop
             HealthBarRect = new Rectangle((DogFightGame.DisplayWidth /2 )+51, (DogFightGame.DisplayHeight / 2) - 74, 50, 10); // the bar
             HUDEnemyHealth = 50;
 
@@ -162,7 +162,7 @@ namespace AirCombat3D
             if (TheCursorState == CursorState.Engage)
             {
                 ThespriteBatch.Draw(EngageCursorTXT, HUDCursorRect, Color.White); // HUD Cursor 
-                ThespriteBatch.Draw(HUDHealthBorderTXT, HUDHealthBorderRrct, Color.White); // HUD helth backdrop 
+                ThespriteBatch.Draw(HUDHealthBorderTXT, HUDHealthBorderRect, Color.White); // HUD helth backdrop 
                 if (HUDEnemyHealth >= 25)
                 {
                     ThespriteBatch.Draw(WhiteTXT, HealthBarRect, Color.Green); // HUD Green health

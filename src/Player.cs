@@ -108,11 +108,11 @@ namespace AirCombat3D
 
         public void UpdatePlayerPosition()
         {
-            double Increment_Z = 0.065 * Speed * System.Math.Sin(Heading);
-            double Increment_X = 0.065 * Speed * System.Math.Cos(Heading);
+            double Increment_X = 0.065 * Speed * System.Math.Sin(Heading);
+            double Increment_Z = 0.065 * Speed * System.Math.Cos(Heading);
 
-            Position.X = Position.X + (float)Increment_Z;
-            Position.Z = Position.Z + (float)Increment_X;
+            Position.X = Position.X + (float)Increment_X;
+            Position.Z = Position.Z + (float)Increment_Z;
 
             if (ThePlayerStatus == PlayerStatus.InFlight)
             {
@@ -125,9 +125,9 @@ namespace AirCombat3D
                 Position.Y = Position.Y + (float)Increment_Y;
 
                 //Calculate point to front of player for display module
-                ForwardVector.X = Position.X + (float)Increment_Z * 3.0f;
+                ForwardVector.X = Position.X + (float)Increment_X * 3.0f;
                 ForwardVector.Y = Position.Y  + (float)Increment_Y * 3.0f;
-                ForwardVector.Z = Position.Z + (float)Increment_X * 3.0f;
+                ForwardVector.Z = Position.Z + (float)Increment_Z * 3.0f;
 
                 //Check that player is within maximum altitude
                 if (Position.Y > 45.0f)
@@ -198,7 +198,7 @@ namespace AirCombat3D
             {
                 CrashSound.Play();
             }
-            Health -= (int)(35.0f * DogFightGame.PlayerCompentency);
+            Health -= (int)(35.0f * DogFightGame.PlayerCompetency);
             if (Health <= 0)
             {
                 Health = 0;
@@ -321,7 +321,7 @@ namespace AirCombat3D
         {
             if (HitByWeapon != WeaponType.None && ThePlayerStatus == PlayerStatus.InFlight)
             {
-                int DamageInflicted = (int)(CheckOwnDamage(HitByWeapon) * DogFightGame.PlayerCompentency);
+                int DamageInflicted = (int)(CheckOwnDamage(HitByWeapon) * DogFightGame.PlayerCompetency);
 
                 Health = Health - DamageInflicted;
                 if (Health <= 0)

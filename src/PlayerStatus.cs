@@ -1,12 +1,10 @@
 namespace AirCombat3D
 {
-    //On the runway, flying or crashed; flying is set and read under several names
+    //On the runway, flying or crashed
     public enum PlayerStatus
     {
         AirstripGrounded,
         InFlight,
-        Crashed,
-        Flying = InFlight,
-        AirborneStable = InFlight
+        Crashed
     }
 }

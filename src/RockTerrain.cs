@@ -111,7 +111,7 @@ namespace AirCombat3D
             TheBasicEffect.FogEnabled = false;
 
 
-            if (TheDaylight == EnvironmentalConditions.DayLight)
+            if (TheDaylight == EnvironmentalConditions.Daylight)
             {
                 //All to white
                 TheBasicEffect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);

@@ -55,7 +55,7 @@ namespace AirCombat3D
 
         private string CurrentNarrative;                    //The Narrative that records the game level and conditions
 
-        private string PlayerCompentcyStr;                  //A measure of how well the player is doing
+        private string PlayerCompetencyStr;                  //A measure of how well the player is doing
 
         //Graphics
         Texture2D BackGroundScreen;
@@ -73,7 +73,7 @@ namespace AirCombat3D
             CurrentNarrative = " ";
 
             //Comptency  - Moved to dogfight game static class
-            PlayerCompentcyStr = "";
+            PlayerCompetencyStr = "";
         }
 
         #endregion
@@ -97,7 +97,7 @@ namespace AirCombat3D
         {
             PersistentScoreList TestScores = new PersistentScoreList();
             TestScores.PScoreList = TheScoresList;
-            TestScores.PPlayerCompetency = DogFightGame.PlayerCompentency;
+            TestScores.PPlayerCompetency = DogFightGame.PlayerCompetency;
                    
             try
             {
@@ -163,7 +163,7 @@ namespace AirCombat3D
             }
             
             TheScoresList = TestScores.PScoreList;
-            DogFightGame.PlayerCompentency = TestScores.PPlayerCompetency;
+            DogFightGame.PlayerCompetency = TestScores.PPlayerCompetency;
 
         }
 
@@ -224,7 +224,7 @@ namespace AirCombat3D
             }
 
             double envscore = 1;
-            if (DogFightGame.TheEnvironment == EnvironmentalConditions.DayLight)
+            if (DogFightGame.TheEnvironment == EnvironmentalConditions.Daylight)
             {
                 envscore = 1;
                 CurrentNarrative = CurrentNarrative + "Day Light ";
@@ -303,40 +303,40 @@ namespace AirCombat3D
             }
 
             //Calculate the Competency Rating  
-            PlayerCompentcyStr = "";
-            if (DogFightGame.NbrTargetsLeft <= 0) DogFightGame.PlayerCompentency += 0.2f; //Finished a level
+            PlayerCompetencyStr = "";
+            if (DogFightGame.NbrTargetsLeft <= 0) DogFightGame.PlayerCompetency += 0.2f; //Finished a level
 
-            if (NbrTargets <= 0) DogFightGame.PlayerCompentency -= 0.2f;
-            if (NbrTargets <= 3) DogFightGame.PlayerCompentency -= 0.1f;
-            if (NbrTargets > 6) DogFightGame.PlayerCompentency += 0.1f;
+            if (NbrTargets <= 0) DogFightGame.PlayerCompetency -= 0.2f;
+            if (NbrTargets <= 3) DogFightGame.PlayerCompetency -= 0.1f;
+            if (NbrTargets > 6) DogFightGame.PlayerCompetency += 0.1f;
 
-            if (DogFightGame.PlayerCompentency > 1) DogFightGame.PlayerCompentency = 1;
-            if (DogFightGame.PlayerCompentency < 0.5f) DogFightGame.PlayerCompentency = 0.5f;
+            if (DogFightGame.PlayerCompetency > 1) DogFightGame.PlayerCompetency = 1;
+            if (DogFightGame.PlayerCompetency < 0.5f) DogFightGame.PlayerCompetency = 0.5f;
 
            
-            if (DogFightGame.PlayerCompentency < 0.55f)
+            if (DogFightGame.PlayerCompetency < 0.55f)
             {
-                PlayerCompentcyStr = "Useless";
+                PlayerCompetencyStr = "Useless";
             }
-            if (DogFightGame.PlayerCompentency > 0.55f && DogFightGame.PlayerCompentency < 0.65f)
+            if (DogFightGame.PlayerCompetency > 0.55f && DogFightGame.PlayerCompetency < 0.65f)
             {
-                PlayerCompentcyStr = "Weak";
+                PlayerCompetencyStr = "Weak";
             }
-            if (DogFightGame.PlayerCompentency > 0.65f && DogFightGame.PlayerCompentency < 0.75f)
+            if (DogFightGame.PlayerCompetency > 0.65f && DogFightGame.PlayerCompetency < 0.75f)
             {
-                PlayerCompentcyStr = "Fair";
+                PlayerCompetencyStr = "Fair";
             }
-            if (DogFightGame.PlayerCompentency > 0.75f && DogFightGame.PlayerCompentency < 0.85f)
+            if (DogFightGame.PlayerCompetency > 0.75f && DogFightGame.PlayerCompetency < 0.85f)
             {
-                PlayerCompentcyStr = "Good";
+                PlayerCompetencyStr = "Good";
             }
-            if (DogFightGame.PlayerCompentency > 0.85f && DogFightGame.PlayerCompentency < 0.95f)
+            if (DogFightGame.PlayerCompetency > 0.85f && DogFightGame.PlayerCompetency < 0.95f)
             {
-                PlayerCompentcyStr = "Expert";
+                PlayerCompetencyStr = "Expert";
             }
-            if (DogFightGame.PlayerCompentency > 0.95f)
+            if (DogFightGame.PlayerCompetency > 0.95f)
             {
-                PlayerCompentcyStr = "Champion";
+                PlayerCompetencyStr = "Champion";
             }
 
             PersistGameScores();  //Save the List
@@ -353,7 +353,7 @@ namespace AirCombat3D
             if (ClearButtonRect.Contains(XTouch, YTouch))
             {
                 ClearScoreList();
-                DogFightGame.PlayerCompentency = 0.70f;
+                DogFightGame.PlayerCompetency = 0.70f;
                 PersistGameScores();
             }
                 
@@ -441,33 +441,33 @@ namespace AirCombat3D
             ThespriteBatch.Draw(ClearButtonTXT, ClearButtonRect, Color.White);
 
             //Comptency
-            if (DogFightGame.PlayerCompentency < 0.55f)
+            if (DogFightGame.PlayerCompetency < 0.55f)
             {
-                PlayerCompentcyStr = "Useless";
+                PlayerCompetencyStr = "Useless";
             }
-            if (DogFightGame.PlayerCompentency > 0.55f && DogFightGame.PlayerCompentency < 0.65f)
+            if (DogFightGame.PlayerCompetency > 0.55f && DogFightGame.PlayerCompetency < 0.65f)
             {
-                PlayerCompentcyStr = "Weak";
+                PlayerCompetencyStr = "Weak";
             }
-            if (DogFightGame.PlayerCompentency > 0.65f && DogFightGame.PlayerCompentency < 0.75f)
+            if (DogFightGame.PlayerCompetency > 0.65f && DogFightGame.PlayerCompetency < 0.75f)
             {
-                PlayerCompentcyStr = "Fair";
+                PlayerCompetencyStr = "Fair";
             }
-            if (DogFightGame.PlayerCompentency > 0.75f && DogFightGame.PlayerCompentency < 0.85f)
+            if (DogFightGame.PlayerCompetency > 0.75f && DogFightGame.PlayerCompetency < 0.85f)
             {
-                PlayerCompentcyStr = "Good";
+                PlayerCompetencyStr = "Good";
             }
-            if (DogFightGame.PlayerCompentency > 0.85f && DogFightGame.PlayerCompentency < 0.95f)
+            if (DogFightGame.PlayerCompetency > 0.85f && DogFightGame.PlayerCompetency < 0.95f)
             {
-                PlayerCompentcyStr = "Expert";
+                PlayerCompetencyStr = "Expert";
             }
-            if (DogFightGame.PlayerCompentency > 0.95f)
+            if (DogFightGame.PlayerCompetency > 0.95f)
             {
-                PlayerCompentcyStr = "Champion";
+                PlayerCompetencyStr = "Champion";
             }
 
 
-            ThespriteBatch.DrawString(ScoresFont, PlayerCompentcyStr, new Vector2(1075, 660), Color.Blue);
+            ThespriteBatch.DrawString(ScoresFont, PlayerCompetencyStr, new Vector2(1075, 660), Color.Blue);
 
 
         }

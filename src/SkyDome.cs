@@ -60,7 +60,7 @@ namespace AirCombat3D
                     effect.Projection = TheViewProjection;
                     effect.TextureEnabled = true;
                     effect.Texture = TheClouds;
-                    if (SkyEnvironment == EnvironmentalConditions.DayLight)
+                    if (SkyEnvironment == EnvironmentalConditions.Daylight)
                     {
                         effect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);
                     }

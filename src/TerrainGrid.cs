@@ -396,7 +396,7 @@ namespace AirCombat3D
         {
             TheBasicEffect.FogEnabled = false;
 
-            if (TheDaylight == EnvironmentalConditions.Sunny)
+            if (TheDaylight == EnvironmentalConditions.Daylight)
             {
                 TheBasicEffect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);
             }

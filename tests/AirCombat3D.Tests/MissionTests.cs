@@ -72,7 +72,7 @@ namespace AirCombat3D.Tests
         public void LeavingTheRunwayCrashesAndRespawnsOnItAfter250Frames()
         {
             Phone.StartMission();
-            int Health = ThePlayer.Health - (int)(35f * PlayerCompentency);
+            int Health = ThePlayer.Health - (int)(35f * PlayerCompetency);
             ThePlayer.Position.X += 5f;
             Phone.Frames(1);
             Assert.Equal(PlayerStatus.Crashed, ThePlayer.ThePlayerStatus);

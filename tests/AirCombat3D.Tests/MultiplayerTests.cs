@@ -39,7 +39,7 @@ namespace AirCombat3D.Tests
             Phone.Send("Fire,Plr Test,Plr Nobody,Rocket,");
             Phone.Send("Fire,Plr Test," + OwnName + ",Rocket,");
             Assert.True(Phone.Until(() => ThePlayer.Health < 50));
-            Assert.Equal(50 - (int)(12 * PlayerCompentency), ThePlayer.Health);
+            Assert.Equal(50 - (int)(12 * PlayerCompetency), ThePlayer.Health);
             // The other phone posts its death twice, in the reply to the shot and from its own loop; then a health post to wait for
             Phone.Send("Event,Plr Test,Killed,");
             Phone.Send("Event,Plr Test,Killed,");

@@ -40,9 +40,9 @@ namespace AirCombat3D.Tests
             Assert.False(SoundsEnabled);
             Assert.True(HUDTrackerOn);
             Assert.Equal(new Vector3(0.1f), TerrainColour());
-            // Daylight, under whichever name the terrain reads it, lights the terrain fully again
+            // Daylight lights the terrain fully again
             Phone.Tap(315, 490);
-            Assert.Equal(EnvironmentalConditions.Sunny, TheEnvironment);
+            Assert.Equal(EnvironmentalConditions.Daylight, TheEnvironment);
             Assert.Equal(Vector3.One, TerrainColour());
             Restore();
         }

@@ -63,14 +63,14 @@ namespace AirCombat3D.Tests
         public void ScoresAndCompetencyAreKeptAndClearEmptiesThem()
         {
             Review(3, true);
-            float Competency = PlayerCompentency;
-            PlayerCompentency = 0f;
+            float Competency = PlayerCompetency;
+            PlayerCompetency = 0f;
             Assert.Equal(Phone.Scores(TheScoreManager).Select(Item => Item.DateOfScore + Item.Narrative + Item.FinalScore),
                          Restarted().Select(Item => Item.DateOfScore + Item.Narrative + Item.FinalScore));
-            Assert.Equal(Competency, PlayerCompentency);
+            Assert.Equal(Competency, PlayerCompetency);
             TapClear();
             Assert.All(Phone.Scores(TheScoreManager), Item => Assert.Equal(0, Item.FinalScore));
-            Assert.Equal(0.7f, PlayerCompentency);
+            Assert.Equal(0.7f, PlayerCompetency);
         }
 
         [Fact]
@@ -79,7 +79,7 @@ namespace AirCombat3D.Tests
             Review(3, true);
             TapClear();
             List<ScoreItem> Recovered = Restarted();
-            PlayerCompentency = 0.7f;
+            PlayerCompetency = 0.7f;
             Assert.All(Recovered, Item => Assert.Equal("Empty Slot", Item.Narrative));
         }
     }
