@@ -33,20 +33,19 @@ namespace AirCombat3D
         {
             base.OnCreate(bundle);
             Game.Activity = this;
-            var g = new DogFightGame();
-            TheGame = g;
-            TerrainGrid.HeightMapA = new float[129, 129];
+            TheGame = new DogFightGame();
+            TerrainGrid.HeightMapA = new float[TerrainGrid.GridWidth + 1, TerrainGrid.GridWidth + 1];
 
             LoadHeightMapFile("HeightmapA.raw", ref TerrainGrid.HeightMapA);
-            TerrainGrid.HeightMapB = new float[129, 129];
+            TerrainGrid.HeightMapB = new float[TerrainGrid.GridWidth + 1, TerrainGrid.GridWidth + 1];
             LoadHeightMapFile("HeightmapB.raw", ref TerrainGrid.HeightMapB);
-            TerrainGrid.HeightMapC = new float[129, 129];
+            TerrainGrid.HeightMapC = new float[TerrainGrid.GridWidth + 1, TerrainGrid.GridWidth + 1];
             LoadHeightMapFile("HeightmapC.raw", ref TerrainGrid.HeightMapC);
-            TerrainGrid.HeightMapD = new float[129, 129];
+            TerrainGrid.HeightMapD = new float[TerrainGrid.GridWidth + 1, TerrainGrid.GridWidth + 1];
             LoadHeightMapFile("HeightmapD.raw", ref TerrainGrid.HeightMapD);            
 
-            SetContentView(g.Window);
-            g.Run();
+            SetContentView(TheGame.Window);
+            TheGame.Run();
         }
 
         protected override void OnRestart()
@@ -58,14 +57,14 @@ namespace AirCombat3D
                 return;     //The game made in OnCreate still runs and resumes where it was left
             }
             var g = new DogFightGame();
-            TerrainGrid.HeightMapA = new float[129, 129];
+            TerrainGrid.HeightMapA = new float[TerrainGrid.GridWidth + 1, TerrainGrid.GridWidth + 1];
 
             LoadHeightMapFile("HeightmapA.raw", ref TerrainGrid.HeightMapA);
-            TerrainGrid.HeightMapB = new float[129, 129];
+            TerrainGrid.HeightMapB = new float[TerrainGrid.GridWidth + 1, TerrainGrid.GridWidth + 1];
             LoadHeightMapFile("HeightmapB.raw", ref TerrainGrid.HeightMapB);
-            TerrainGrid.HeightMapC = new float[129, 129];
+            TerrainGrid.HeightMapC = new float[TerrainGrid.GridWidth + 1, TerrainGrid.GridWidth + 1];
             LoadHeightMapFile("HeightmapC.raw", ref TerrainGrid.HeightMapC);
-            TerrainGrid.HeightMapD = new float[129, 129];
+            TerrainGrid.HeightMapD = new float[TerrainGrid.GridWidth + 1, TerrainGrid.GridWidth + 1];
             LoadHeightMapFile("HeightmapD.raw", ref TerrainGrid.HeightMapD);            
 
             SetContentView(g.Window);
@@ -77,10 +76,10 @@ namespace AirCombat3D
             System.IO.Stream TheFile = Assets.Open(Filename);
             System.IO.BinaryReader SR = new System.IO.BinaryReader(TheFile);
 
-            for (int Z = 0; Z < 128; ++Z)
-                for (int X = 0; X < 128; ++X)
+            for (int Z = 0; Z < TerrainGrid.GridWidth; ++Z)
+                for (int X = 0; X < TerrainGrid.GridWidth; ++X)
                 {
-                    TheHeightMap[X, Z] = 0.75f * (float)SR.ReadByte();
+                    TheHeightMap[X, Z] = 0.75f * SR.ReadByte();
                 }
 
             SR.Close();

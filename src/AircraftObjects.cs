@@ -341,18 +341,14 @@ namespace AirCombat3D // Version January 11, 2012
 
         public float DistanceSToPlayer()
         {
-            float Result = 1000000;
-            Result = ((Position.X - DogFightGame.ThePlayer.Position.X) * (Position.X - DogFightGame.ThePlayer.Position.X) +
-                         (Position.Z + DogFightGame.ThePlayer.Position.Z) * (Position.Z + DogFightGame.ThePlayer.Position.Z));
-            return (Result);
+            return (Position.X - DogFightGame.ThePlayer.Position.X) * (Position.X - DogFightGame.ThePlayer.Position.X) +
+                   (Position.Z + DogFightGame.ThePlayer.Position.Z) * (Position.Z + DogFightGame.ThePlayer.Position.Z);
         }
 
         public float DistanceSToPoint(Vector3 Vector1)
         {
-            float Result = 1000000;
-            Result = ((Position.X - Vector1.X) * (Position.X - Vector1.X) +
-                           (Position.Z - Vector1.Z) * (Position.Z - Vector1.Z));
-            return (Result);
+            return (Position.X - Vector1.X) * (Position.X - Vector1.X) +
+                   (Position.Z - Vector1.Z) * (Position.Z - Vector1.Z);
         }
 
         public double LimitAngleRange(double Angle)
@@ -679,10 +675,8 @@ namespace AirCombat3D // Version January 11, 2012
 
         public float DistanceSToPlayer()
         {
-            float Result = 1000000;
-            Result = ((Position.X - DogFightGame.ThePlayer.Position.X) * (Position.X - DogFightGame.ThePlayer.Position.X) +
-                         (Position.Z + DogFightGame.ThePlayer.Position.Z) * (Position.Z + DogFightGame.ThePlayer.Position.Z));
-            return (Result);
+            return (Position.X - DogFightGame.ThePlayer.Position.X) * (Position.X - DogFightGame.ThePlayer.Position.X) +
+                   (Position.Z + DogFightGame.ThePlayer.Position.Z) * (Position.Z + DogFightGame.ThePlayer.Position.Z);
         }
 
         // ======================= AI behaviour LOS FUNCTION =======================

@@ -1025,9 +1025,9 @@ namespace AirCombat3D
             }
             //Now review Weapons
             TheWeaponSystem.UpdateWeaponsSystem();
-            if ((TheWeaponSystem.RocketFireCount == 0) && (TheWeaponSystem.TheCurrentWeapon == Explosions.WeaponType.Rocket))
+            if ((TheWeaponSystem.RocketFireCount == 0) && (TheWeaponSystem.TheCurrentWeapon == WeaponType.Rocket))
             {
-                EnemyTakeHit(Explosions.WeaponType.Rocket);
+                EnemyTakeHit(WeaponType.Rocket);
                 TheWeaponSystem.UpdateWeaponsSystem();
             }
             //Did we just take a nasty hit
@@ -1622,7 +1622,7 @@ namespace AirCombat3D
         }
         private void Reset3DGraphics()
         {
-            // .NET MF stuff - apparently we need to do this after drawing 2D graphics
+            // XNA stuff - apparently we need to do this after drawing 2D graphics
             GraphicsDevice.BlendState = BlendState.Opaque;
             GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             GraphicsDevice.SamplerStates[0] = SamplerState.LinearWrap;

@@ -61,27 +61,27 @@ namespace AirCombat3D
                     m_vertices[arrPos].TextureCoordinate = LeftTop;
                     m_indices[arrPos] = (short)arrPos;
 
-                    m_vertices[arrPos + 1].Position = new Vector3(XPos + 250, 2, ZPos);
+                    m_vertices[arrPos + 1].Position = new Vector3(XPos + WcellXSize, 2, ZPos);
                     m_vertices[arrPos + 1].Normal = Vector3.Up;
                     m_vertices[arrPos + 1].TextureCoordinate = RightTop;
                     m_indices[arrPos + 1] = (short)(arrPos + 1);
 
-                    m_vertices[arrPos + 2].Position = new Vector3(XPos, 2, ZPos + 250);
+                    m_vertices[arrPos + 2].Position = new Vector3(XPos, 2, ZPos + WcellYSize);
                     m_vertices[arrPos + 2].Normal = Vector3.Up;
                     m_vertices[arrPos + 2].TextureCoordinate = LeftBot;
                     m_indices[arrPos + 2] = (short)(arrPos + 2);
 
-                    m_vertices[arrPos + 3].Position = new Vector3(XPos + 250, 2, ZPos);
+                    m_vertices[arrPos + 3].Position = new Vector3(XPos + WcellXSize, 2, ZPos);
                     m_vertices[arrPos + 3].Normal = Vector3.Up;
                     m_vertices[arrPos + 3].TextureCoordinate = RightTop;
                     m_indices[arrPos + 3] = (short)(arrPos + 3);
 
-                    m_vertices[arrPos + 4].Position = new Vector3(XPos + 250, 2, ZPos + 250);
+                    m_vertices[arrPos + 4].Position = new Vector3(XPos + WcellXSize, 2, ZPos + WcellYSize);
                     m_vertices[arrPos + 4].Normal = Vector3.Up;
                     m_vertices[arrPos + 4].TextureCoordinate = RightBot;
                     m_indices[arrPos + 4] = (short)(arrPos + 4);
 
-                    m_vertices[arrPos + 5].Position = new Vector3(XPos, 2, ZPos + 250);
+                    m_vertices[arrPos + 5].Position = new Vector3(XPos, 2, ZPos + WcellYSize);
                     m_vertices[arrPos + 5].Normal = Vector3.Up;
                     m_vertices[arrPos + 5].TextureCoordinate = LeftBot;
                     m_indices[arrPos + 5] = (short)(arrPos + 5);
@@ -89,7 +89,7 @@ namespace AirCombat3D
                     arrPos = arrPos + 6;
                     XPos = XPos + WcellXSize;
                 }
-                ZPos = ZPos + 250;
+                ZPos = ZPos + WcellYSize;
             }
 
             // Setup the world transformation

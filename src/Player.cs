@@ -258,11 +258,11 @@ namespace AirCombat3D
 
             Vector3 CameraTarget;
 
-            CameraTarget.X = (float)(Position.X + DeltaTo.X);
-            CameraTarget.Y = (float)(Position.Y + DeltaTo.Y);
-            CameraTarget.Z = (float)(Position.Z + DeltaTo.Z);
+            CameraTarget.X = Position.X + DeltaTo.X;
+            CameraTarget.Y = Position.Y + DeltaTo.Y;
+            CameraTarget.Z = Position.Z + DeltaTo.Z;
 
-            DirectionRay.Position = new Vector3(Position.X, Position.Y, Position.Z);
+            DirectionRay.Position = Position;
             DirectionRay.Direction = Vector3.Normalize(DeltaTo);
 
             return CameraTarget;

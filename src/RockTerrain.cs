@@ -104,7 +104,7 @@ namespace AirCombat3D
 
         #endregion
 
-        #region Set Environment  READY
+        #region Set Environment Region
 
         public void SetEnvironment(EnvironmentalConditions TheDaylight)
         {

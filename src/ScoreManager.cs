@@ -168,7 +168,7 @@ namespace AirCombat3D
         }
 
         #endregion
-        #region New Methods
+        #region Score Region
         public void ClearCurrentScore()
         {
             NbrTargets = 0;

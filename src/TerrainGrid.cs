@@ -189,7 +189,7 @@ namespace AirCombat3D
             float RatioX = (HeightmapX - Xint) / (Xint2 - Xint);
             int Zint = (int)HeightmapZ;
             int Zint2 = Zint + 1;
-            float RatioZ = (HeightmapZ - Zint) / (Zint2 - Zint); ;
+            float RatioZ = (HeightmapZ - Zint) / (Zint2 - Zint);
 
             float HeightA = TerrainGrid.HeightMap[Xint, Zint];
             float HeightB = TerrainGrid.HeightMap[Xint, Zint2];
@@ -227,7 +227,7 @@ namespace AirCombat3D
             }
             int IntX = (int)HeightmapX;
             int IntZ = (int)HeightmapZ;
-            return TerrainNormals[IntX, IntZ];;
+            return TerrainNormals[IntX, IntZ];
         }
 
         public static bool CheckLOSWithPlayer(Vector3 PlayerPosition, Vector3 TargetPosition)
@@ -271,7 +271,7 @@ namespace AirCombat3D
                 {
                     Vector3 TriangleVertex = new Vector3(x * TerrainGrid.GridCellWidth, HeightMap[x,z], -z*TerrainGrid.GridCellWidth);
                     Vector3 Anormal = new Vector3(0, 0, 1f);
-                    Vector2 TextureXY = new Vector2((float)x / TerrSize, (float)z / TerrSize);
+                    Vector2 TextureXY = new Vector2(x / TerrSize, z / TerrSize);
                     terrainVertices[nVertex++] = new VertexPositionNormalTexture(TriangleVertex, Anormal, TextureXY);
                     TerrainNormals[x,z] = new Vector3(0, 1, 0);
                 }
@@ -280,7 +280,7 @@ namespace AirCombat3D
             {
                 for (int x = 0; x < Width - 1; x++)
                 {
-                    Vector3 V1 = Vector3.Subtract(new Vector3((x + 1) * TerrainGrid.GridCellWidth, HeightMap[x + 1, z],-z*5.0f), 
+                    Vector3 V1 = Vector3.Subtract(new Vector3((x + 1) * TerrainGrid.GridCellWidth, HeightMap[x + 1, z],-z * TerrainGrid.GridCellWidth), 
                         new Vector3(x * TerrainGrid.GridCellWidth, HeightMap[x, z], -z * TerrainGrid.GridCellWidth));
                     Vector3 V2 = Vector3.Subtract(new Vector3(x * TerrainGrid.GridCellWidth, HeightMap[x, z + 1], -(z + 1) * TerrainGrid.GridCellWidth),
                         new Vector3(x * TerrainGrid.GridCellWidth, HeightMap[x, z], -z * TerrainGrid.GridCellWidth));
@@ -464,7 +464,7 @@ namespace AirCombat3D
             {
                 pass.Apply();
                 TheDevice.SetVertexBuffer(terrainVertexBuffer);
-                TheDevice.Indices = (dynTerrainIndexBuffer);
+                TheDevice.Indices = dynTerrainIndexBuffer;
                 TheDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, terrainVertexBuffer.VertexCount, 0, NxtTriangleList);
             }
         }
